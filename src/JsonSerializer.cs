@@ -72,7 +72,7 @@ namespace Unity.Licensing.Ipc {
 
         public object Deserialize(byte[] bytes, int index, int length) {
             var json = JObject.Parse(Encoding.GetString(bytes, index, length));
-            var messageType = json.GetValue("messageType").Value<string>();
+            var messageType = json.GetValue("messageType")?.Value<string>();
             if (messageType != null && m_MessageTypeMap.TryGetValue(messageType, out var type)) {
                 return json.ToObject(type);
             }

@@ -52,6 +52,13 @@ namespace IpcMessaging.Tests {
         }
 
         [Fact]
+        public void DeserializeRefusesAMessageWithoutMessageType() {
+            var bytes = Encoding.UTF8.GetBytes("{\"protocolVersion\":\"1.2\"}");
+
+            Assert.Throws<InvalidOperationException>(() => new JsonSerializer().Deserialize(bytes, 0, bytes.Length));
+        }
+
+        [Fact]
         public void RegisteredTypeIsReadUntilVersionIsSet() {
             var serializer = new JsonSerializer();
             serializer.RegisterMessageType<ReturnLicenseRequest>(ReturnLicenseRequest.RequestMessageType);
