@@ -45,7 +45,7 @@ namespace Unity.Licensing.Ipc {
         /// read.
         /// </summary>
         private void InitializeVersion() {
-            var messageTypes = new Dictionary<string, Type> {
+            m_MessageTypeMap = new Dictionary<string, Type> {
                 [HandshakeRequest.RequestMessageType] = typeof(HandshakeRequest),
                 [ApiException.MessageType] = typeof(Response),
                 [HandshakeResponse.ResponseMessageType] = typeof(HandshakeResponse),
@@ -54,7 +54,6 @@ namespace Unity.Licensing.Ipc {
                 [AccessTokenRequest.RequestMessageType] = typeof(AccessTokenRequest),
                 [UpdateLicenseRequest.RequestMessageType] = typeof(UpdateLicenseRequest),
             };
-            m_MessageTypeMap = messageTypes;
         }
 
         public void RegisterMessageType<T>(string messageTypeName) {
